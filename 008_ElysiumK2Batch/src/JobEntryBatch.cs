@@ -34,6 +34,7 @@ namespace Elysium.K2.Batch
             new BatchOptionDefinition("-F", false, 1, null, true),
             new BatchOptionDefinition("-f", false, 2, null, true),
             new BatchOptionDefinition("-T"),
+            new BatchOptionDefinition("-I"),
         };
 
         private static readonly Regex JOB_STATE_RESULT_PLACEHOLDER_REGEX = new Regex(@"^Jobs\[(?<n>\d+)\]\[(?<attr>.+?)\]$");
@@ -109,7 +110,7 @@ namespace Elysium.K2.Batch
             return new string[] { "JobEntryRequest.xsd" };
         }
 
-        public string[] StrictXmlSchemas()
+        public override string[] StrictXmlSchemas()
         {
             return new string[] { "JobEntryRequest-strict.xsd" };
         }
@@ -1271,9 +1272,9 @@ namespace Elysium.K2.Batch
 
             public void PrepareMerge()
             {
-                // Only XML defaults that were never overwritten and are typed WORKDIR_FILE are
+                // Only XML defaults that were never overwritten and are typed file are
                 // mapped to uploaded paths here. Values set with -p "file" are mapped in SetValue.
-                if (isDefault && cp.value_typeSpecified && (cp.value_type == component_parameter_value_type.WORKDIR_FILE))
+                if (isDefault && cp.value_typeSpecified && (cp.value_type == component_parameter_value_type.file))
                 {
                     if (cp.value != null)
                     {
@@ -1335,9 +1336,9 @@ namespace Elysium.K2.Batch
                         break;
                     case "password":
                         cp.value = value;
-                        // The plain-text value is stored with its type marked CRYPTED; no
+                        // The plain-text value is stored with its type marked password; no
                         // encryption happens in this code.
-                        cp.value_type = component_parameter_value_type.CRYPTED;
+                        cp.value_type = component_parameter_value_type.password;
                         cp.value_typeSpecified = true;
                         break;
                     default:

@@ -80,7 +80,7 @@ namespace Elysium.K2.Batch
             return new string[] { "JobLotRegisterRequest.xsd" };
         }
 
-        public string[] StrictXmlSchemas()
+        public override string[] StrictXmlSchemas()
         {
             // The strict schema is applied after options are merged, when the request must be
             // complete.
@@ -359,15 +359,15 @@ namespace Elysium.K2.Batch
             string value;
             switch (p.value_type)
             {
-                case job_lot_property_value_type.FILE:
+                case job_lot_property_value_type.file:
                     // Replaces a local file path with the server-relative path of the uploaded
                     // file.
                     value = FileUploader.Instance.GetUploadedRelPath(p.value, false);
                     break;
-                case job_lot_property_value_type.DATE:
+                case job_lot_property_value_type.date:
                     value = ConvertDateTime(p.value, DATE_TYPE_VALUE_FORMAT_LIST);
                     break;
-                case job_lot_property_value_type.DATETIME:
+                case job_lot_property_value_type.datetime:
                     value = ConvertDateTime(p.value, DATETIME_TYPE_VALUE_FORMAT_LIST);
                     break;
                 // Other types keep their value exactly as given.

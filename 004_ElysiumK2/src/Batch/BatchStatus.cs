@@ -8,6 +8,16 @@ namespace Elysium.K2.Batch
         Initial,
         InProgress,
         Succeeded,
-        Abend
+        Abend,
+        // 各バッチが使う名前
+        終了 = Succeeded,
+        実行ステップでエラー = Abend,
+        RC_NORMAL = Succeeded,
+        RC_ABORT = Abend,
+        SUCCESS = Succeeded,
+        NORMAL = Succeeded,
+        Completed = Succeeded,
+        ERROR = Abend,
+        Error = Abend,
     }
 }

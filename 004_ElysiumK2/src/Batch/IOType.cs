@@ -23,5 +23,13 @@ namespace Elysium.K2.Batch
         ReadLocalWriteRemote,
         DeleteLocal,
         DeleteRemote,
+        // 各バッチが使う名前
+        BackupOriginal = InfoLocal,
+        NewBuild = MkdirLocal,
+        Read = ListRemote,
+        Copy = CopyRemoteToLocal,
+        Compress = WriteLocal,
+        PROC = ReadLocal,
+        INPUT = InfoLocal,
     }
 }

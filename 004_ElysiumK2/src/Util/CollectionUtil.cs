@@ -8,7 +8,7 @@ namespace Elysium.K2.Util
         /// <summary>
         /// Null and empty arrays both count as blank; IsPresent is the exact negation.
         /// </summary>
-        public static bool IsBlank(Object[] array)
+        public static bool IsBlank(Array array)
         {
             return array == null || array.Length == 0;
         }

@@ -8,7 +8,7 @@ namespace Elysium.K2.Util
     /// <summary>
     /// Flat key=value reader; sections are skipped, so keys from all sections share one dictionary.
     /// </summary>
-    internal class IniFile
+    public class IniFile
     {
         /// <summary>
         /// constructor: load ini file

@@ -127,7 +127,7 @@ namespace Elysium.K2.AutoRegister
         /// <summary>
         /// 最後に実行を行った日時から、次の実行を行う日時を算出する
         /// </summary>
-        public DateTime WhenToTriggerNext(DateTime? lastExecutedAt)
+        public DateTime WhenToTriggerNext(DateTime? lastExecutedAt = null)
         {
             var schedule = this;
             ScheduleType type = K2.AutoRegister.ScheduleType.Get(schedule.ScheduleType);

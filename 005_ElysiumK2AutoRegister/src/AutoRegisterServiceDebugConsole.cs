@@ -15,12 +15,12 @@ namespace Elysium.K2.AutoRegister
         static readonly Logger LOG = Logger.CreateLogger(typeof(AutoRegisterServiceDebugConsole));
         static readonly Dictionary<String, ManagerEvent.ManagerEventType> commands = new Dictionary<string, ManagerEvent.ManagerEventType>()
         {
-            {"c",ManagerEvent.ManagerEventType.Create},
-            {"u",ManagerEvent.ManagerEventType.Update},
-            {"r",ManagerEvent.ManagerEventType.Remove},
-            {"e",ManagerEvent.ManagerEventType.Enable},
-            {"d",ManagerEvent.ManagerEventType.Disable},
-            {"m",ManagerEvent.ManagerEventType.ManualWatch}
+            {"c",ManagerEvent.ManagerEventType.Created},
+            {"u",ManagerEvent.ManagerEventType.Updated},
+            {"r",ManagerEvent.ManagerEventType.Deleted},
+            {"e",ManagerEvent.ManagerEventType.Enabled},
+            {"d",ManagerEvent.ManagerEventType.Disabled},
+            {"m",ManagerEvent.ManagerEventType.ManualExecutionRequested}
         };
         static void Main(string[] args)
         {

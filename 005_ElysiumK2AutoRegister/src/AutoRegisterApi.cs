@@ -26,7 +26,7 @@ namespace Elysium.K2.AutoRegister
             LifetimeServices.LeaseTime = TimeSpan.Zero;
             LifetimeServices.RenewOnCallTime = TimeSpan.Zero;
             channel = new IpcServerChannel("elysium.k2.autoregister");
-            ChannelServices.RegisterChannel(channel, true);
+            ChannelServices.RegisterChannel(channel, Type.GetType("Mono.Runtime") == null);
             LOG.Log("listening ipc on {0}",channel.GetChannelUri());
             managerEvent = new ManagerEvent();
             managerEvent.OnScheduleChanged += dispatcher;

@@ -130,8 +130,9 @@ def scenario_of(req):
     if req.get('scenario_id') is not None:
         s = SCENARIOS.get(req['scenario_id'])
         return s, None if s else '0008'
-    if req.get('src_job_id', req.get('job_id')) is not None:
-        job = JOBS.get(req.get('src_job_id', req.get('job_id')))
+    job_id = req.get('src_job_id', req.get('job_id'))
+    if job_id is not None:
+        job = JOBS.get(job_id)
         return (SCENARIOS[job['scenario_id']], None) if job else (None, '0011')
     return None, None
 

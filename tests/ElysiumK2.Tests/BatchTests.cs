@@ -118,7 +118,7 @@ namespace Elysium.K2.Tests
             File(dir, "note.txt");
             var lines = Run("JobEntry", "-U", "u", "-W", "p", "-S", "1", "-T", "1", "-F", "top:" + top).Item2;
             Assert.Equal("0000,1", lines[0]);
-            string entry = stub.Log.Split('\n').Last(l => l.Contains("POST /job_entry"));
+            string entry = stub.LastRequest("job_entry");
             Assert.Contains("top.stp\",\"top_assy\":1", entry);
             Assert.Contains("part1.stp", entry);
             Assert.DoesNotContain("note.txt", entry);
@@ -143,7 +143,7 @@ namespace Elysium.K2.Tests
                 "-p", "conv.lay", "A", "text", "-p", "conv.lay", "B", "text", "-p", "conv.out", "1:dir", "ftp_out",
                 "-p", "conv.pw", "s", "password", "-p", "conv.sub.depth", "3", "number").Item2;
             Assert.Equal("0000,1", lines[0]);
-            string entry = stub.Log.Split('\n').Last(l => l.Contains("POST /job_entry"));
+            string entry = stub.LastRequest("job_entry");
             Assert.Contains("{\"key_name\":\"mode\",\"value\":\"slow\"", entry);
             Assert.Contains("{\"key_name\":\"tol\",\"value\":\"1\"", entry);
             Assert.Contains("\"multiple_values\":[\"A\",\"B\"]", entry);
@@ -162,7 +162,7 @@ namespace Elysium.K2.Tests
                 "-a", "at", "2025-01-05T10:20:30Z", "datetime", "-a", "memo", "hi", "*", "-g", "u", "alice", "2", "-g", "g", "7", "2", "-g", "sg", "ops", "3");
             Assert.Equal(0, rc);
             Assert.Matches(@"^0000,\d+$", lines[0]);
-            string sent = stub.Log.Split('\n').Last(l => l.Contains("POST /job_lot_register"));
+            string sent = stub.LastRequest("job_lot_register");
             Assert.Contains("\"value_type\":\"date\",\"value\":\"2025-01-05 00:00:00\"", sent);
             Assert.Contains("\"value_type\":\"datetime\",\"value\":\"2025-01-05 10:20:30\"", sent);
             Assert.Contains("{\"key_name\":\"memo\",\"value\":\"hi\"}", sent);
@@ -183,7 +183,7 @@ namespace Elysium.K2.Tests
                 + "<job_lot_permissions><permission><permission_code>2</permission_code><login_name>bob</login_name></permission></job_lot_permissions></job_lot_register_request>");
             string name = "xlot" + System.DateTime.Now.Ticks;
             Assert.Matches(@"^0000,\d+$", Run("JobLotRegister", "-U", "u", "-W", "p", "-X", xml, "-N", name, "-g", "u", "alice", "2", "-a", "doc", File(dir, "d.csv"), "file").Item2[0]);
-            string sent = stub.Log.Split('\n').Last(l => l.Contains("POST /job_lot_register"));
+            string sent = stub.LastRequest("job_lot_register");
             Assert.Contains("\"login_name\":[\"bob\",\"alice\"]", sent);
             Assert.Matches("\"value_type\":\"file\",\"value\":\"JobLotRegister_[0-9_]+/0/d.csv\"", sent);
             Assert.Equal("3001,", Run("JobLotRegister", "-U", "u", "-W", "p", "-X", File(dir, "bad.xml", "<job_lot_register_request xmlns=\"Elysium.K2\"><job_lot_template><id>one</id></job_lot_template></job_lot_register_request>")).Item2[0]);

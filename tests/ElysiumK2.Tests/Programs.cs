@@ -32,6 +32,12 @@ namespace Elysium.K2.Tests
 
         public string Log { get { lock (log) return log.ToString(); } }
 
+        /// <summary>The stand-in's log line of the last request to api.</summary>
+        public string LastRequest(string api)
+        {
+            return Log.Split('\n').Last(l => l.Contains("POST /" + api));
+        }
+
         static string FindRoot()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);

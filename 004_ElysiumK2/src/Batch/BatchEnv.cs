@@ -35,18 +35,18 @@ namespace Elysium.K2.Batch
 
         public DirectoryInfo PrepareUploadDir()
         {
-            return uploadDir ?? (uploadDir = PrepareRunDir("UPDIR", IOType.MkdirRemote));
+            return uploadDir ?? (uploadDir = PrepareRunDir("UPDIR"));
         }
 
         public DirectoryInfo PrepareDownloadDir()
         {
-            return downloadDir ?? (downloadDir = PrepareRunDir("DOWNDIR", IOType.MkdirRemote));
+            return downloadDir ?? (downloadDir = PrepareRunDir("DOWNDIR"));
         }
 
-        private DirectoryInfo PrepareRunDir(string key, IOType ioType)
+        private DirectoryInfo PrepareRunDir(string key)
         {
             string parent = JobIni.GetRequired(key);
-            return IO.Do(ioType, () => Directory.CreateDirectory(Path.Combine(parent, Name + "_" + runName)));
+            return IO.Do(IOType.MkdirRemote, () => Directory.CreateDirectory(Path.Combine(parent, Name + "_" + runName)));
         }
 
         public void Dispose()

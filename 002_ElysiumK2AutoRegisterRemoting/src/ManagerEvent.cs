@@ -18,6 +18,12 @@ namespace Elysium.K2.AutoRegister.Remoting
 
     public event Action<ManagerEventArg> OnScheduleChanged;
 
+    // No lease: the published object stays for as long as the service listens.
+    public override object InitializeLifetimeService()
+    {
+      return null;
+    }
+
     public void Fire(ManagerEventType eventType, int scheduleId, NameValueCollection parameters = null)
     {
       // With no subscribers this does nothing.

@@ -39,7 +39,12 @@ namespace Elysium.K2.AutoRegister
         void IDisposable.Dispose()
         {
             if (channel != null)
+            {
                 channel.StopListening(null);
+                ChannelServices.UnregisterChannel(channel);
+                RemotingServices.Disconnect(managerEvent);
+                channel = null;
+            }
         }
 
         #endregion

@@ -201,7 +201,7 @@ namespace Elysium.K2.AutoRegister
 
         private AutoRegisterTaskResultStatus Entry(Schedule schedule, AutoRegisterStatus status, FileInfo input, auto_register_instruction instruction)
         {
-            while (!status.HasTriedJobEntry() || status.ShouldRetry == true)
+            while (!status.HasTriedJobEntry() || status.RestoreJobEntryTaskResult().ShouldRetry)
             {
                 if (status.HasTriedJobEntry() && !Sleep(ServiceConfig.GetInt("ManagerAccessInterval")))
                 {
@@ -242,7 +242,7 @@ namespace Elysium.K2.AutoRegister
             using ((IDisposable)LOG.CreateJobLogTarget(status.RegisterId, jobId))
             {
                 LOG.Log("register {0}: watching job {1}", status.RegisterId, jobId);
-                while (status.HasNotJobStatedYet(jobId) || status.ShouldRetry == true)
+                while (status.HasNotJobStatedYet(jobId) || new JobStateTaskResult { ResultCode = status.FindJobById(jobId).JobStateResultCode }.ShouldRetry)
                 {
                     if (status.HasTriedJobState(jobId) && !Sleep(ServiceConfig.GetInt("JobStatusMonitorInterval")))
                     {
@@ -287,7 +287,7 @@ namespace Elysium.K2.AutoRegister
 
         private AutoRegisterJobTaskResultStatus Download(Schedule schedule, AutoRegisterStatus status, int jobId, auto_register_instruction instruction)
         {
-            while (!status.HasTriedJobDownload(jobId) || status.ShouldRetry == true)
+            while (!status.HasTriedJobDownload(jobId) || status.RestoreJobDownloadTaskResult(jobId).ShouldRetry)
             {
                 if (status.HasTriedJobDownload(jobId) && !Sleep(ServiceConfig.GetInt("ManagerAccessInterval")))
                 {
@@ -337,11 +337,20 @@ namespace Elysium.K2.AutoRegister
         }
 
         /// <summary>
-        /// バッチを実行して出力行を返す。停止で取り消されたら null。起動できなければ "3501," を返す。
+        /// バッチを実行して出力行を返す。停止が始まっていれば実行せず、停止で取り消されたら null。
+        /// 起動できなければ "3501," を返す。
         /// </summary>
         private string[] Run(ProcessManager manager, List<string> args)
         {
-            ProcessManagerTask task = manager.Enqueue(args.ToArray());
+            ProcessManagerTask task;
+            lock (mutex)
+            {
+                if (!running)
+                {
+                    return null;
+                }
+                task = manager.Enqueue(args.ToArray());
+            }
             CommandResult result;
             try
             {

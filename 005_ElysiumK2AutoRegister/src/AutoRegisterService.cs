@@ -87,6 +87,7 @@ namespace Elysium.K2.AutoRegister
             }
             started = false;
             LOG.Log("AutoRegisterService stops");
+            ((IDisposable)AutoRegisterApi.Instance).Dispose();
             lock (watchers)
             {
                 foreach (DirectoryWatcher watcher in watchers.Values)

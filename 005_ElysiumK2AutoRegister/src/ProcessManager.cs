@@ -364,14 +364,17 @@ namespace Elysium.K2.AutoRegister
         }
 
         /// <summary>
-        /// Waits for a pulse only, with no check on state set earlier. If Callback or Cancel runs
-        /// before the wait starts, the pulse is missed. After a cancel this returns null.
+        /// Waits until Callback or Cancel has run, and does not wait when one of them already ran
+        /// before this call. After a cancel this returns null.
         /// </summary>
         public CommandResult Synchronize()
         {
             lock (mutex)
             {
-                Monitor.Wait(mutex);
+                while (Result == null && Exception == null && !_cancelled)
+                {
+                    Monitor.Wait(mutex);
+                }
                 if (Exception != null)
                 {
                     throw Exception;

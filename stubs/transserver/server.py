@@ -234,13 +234,11 @@ def job_download(req, user):
     folder = under(DOWNDIR, req.get('download_dir') or '')
     if not folder or not os.path.isdir(folder):
         return result('4410')
-    files = outputs(job, req)
-    if SCENARIOS[job['scenario_id']]['zip_output']:
-        name = 'job_%d.zip' % job['id']
-        open(os.path.join(folder, name), 'wb').write(zipped(files))
-        return result('0000', zip_flg=True, zip_file_name=name)
-    for name, data in files.items():
+    for name, data in outputs(job, req).items():
         open(os.path.join(folder, name), 'wb').write(data)
+    if SCENARIOS[job['scenario_id']]['zip_output']:
+        # the files are left as they are; the batch zips the folder under this name
+        return result('0000', zip_flg=True, zip_file_name='job_%d.zip' % job['id'])
     return result('0000', zip_flg=False)
 
 

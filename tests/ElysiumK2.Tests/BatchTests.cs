@@ -218,6 +218,8 @@ namespace Elysium.K2.Tests
             Thread.Sleep(5500);
             Run("JobDownload", "-U", "u", "-W", "p", "-J", id, "-D", dir + "/kept");
             Assert.Equal(new[] { "job_" + id + ".zip" }, Directory.GetFiles(dir + "/kept").Select(Path.GetFileName));
+            using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "kept", "job_" + id + ".zip")))
+                Assert.Equal(new[] { "l_result.txt", "r_result.txt" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
             Run("JobDownload", "-U", "u", "-W", "p", "-J", id, "-D", dir + "/unpacked", "-E", "1", "-L", "1");
             Assert.Equal(new[] { "l.log", "l_result.txt", "r_result.txt" }, Directory.GetFiles(dir + "/unpacked").Select(Path.GetFileName).OrderBy(n => n));
         }

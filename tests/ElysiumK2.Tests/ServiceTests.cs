@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
@@ -22,9 +23,11 @@ namespace Elysium.K2.Tests
         static readonly string Service = Path.Combine(Root, "service");
         static readonly string LogFile = Path.Combine(Root, "log", "AutoRegisterService.log");
         static readonly string Output = Path.Combine(Work, "service");
+        readonly StubServer stub;
 
-        public ServiceTests()
+        public ServiceTests(StubServer stub)
         {
+            this.stub = stub;
             foreach (var dir in new[] { Schedules, Service, Output })
             {
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
@@ -83,6 +86,36 @@ namespace Elysium.K2.Tests
             return (ManagerEvent)Activator.GetObject(typeof(ManagerEvent), "ipc://elysium.k2.autoregister/event");
         }
 
+        /// <summary>Fires the event until the service has handled it; it listens a moment after it starts.</summary>
+        static void Fire(ManagerEvent.ManagerEventType type, int scheduleId)
+        {
+            WaitFor(() =>
+            {
+                try { Events().Fire(type, scheduleId); } catch (RemotingException) { }
+                Thread.Sleep(500);
+                return Log().Contains("schedule event " + type + " for schedule " + scheduleId);
+            });
+        }
+
+        static Process StartConsole()
+        {
+            var start = new ProcessStartInfo("mono", Path.Combine(Bin, "AutoRegisterServiceDebugConsole.exe")) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["ComSpec"] = Path.Combine(Root, "stubs", "cmd", "cmd");
+            return Process.Start(start);
+        }
+
+        static string[] Registers()
+        {
+            string result = Path.Combine(Service, "result");
+            return Directory.Exists(result) ? Directory.GetDirectories(result).Select(Path.GetFileName).Where(d => d != "bad").OrderBy(d => d).ToArray() : new string[0];
+        }
+
+        int EntryRequests()
+        {
+            return stub.Log.Split('\n').Count(l => l.Contains("POST /job_entry"));
+        }
+
         [Fact]
         public void ServiceRegistersTheWatchedFilesUntilTheyEndInResultOrBad()
         {
@@ -93,13 +126,7 @@ namespace Elysium.K2.Tests
             try
             {
                 WaitFor(() => Log().Contains("スケジュール 2 (refused) を"));
-                // the service listens a moment after it watches
-                WaitFor(() =>
-                {
-                    Events().Fire(ManagerEvent.ManagerEventType.ManualExecutionRequested, 1);
-                    Thread.Sleep(500);
-                    return Log().Contains("schedule event ManualExecutionRequested for schedule 1");
-                });
+                Fire(ManagerEvent.ManagerEventType.ManualExecutionRequested, 1);
                 Events().Fire(ManagerEvent.ManagerEventType.ManualExecutionRequested, 2);
                 WaitFor(() => Directory.Exists(Path.Combine(Service, "result")) && Directory.GetDirectories(Path.Combine(Service, "result")).Length == 3);
             }
@@ -133,10 +160,7 @@ namespace Elysium.K2.Tests
         {
             string dir = WatchDir(3, "d.stp");
             WriteSchedule(3, "console", dir, "*.stp", status: 1);
-            var start = new ProcessStartInfo("mono", Path.Combine(Bin, "AutoRegisterServiceDebugConsole.exe")) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            start.EnvironmentVariables["ComSpec"] = Path.Combine(Root, "stubs", "cmd", "cmd");
-            using (var console = Process.Start(start))
+            using (var console = StartConsole())
             {
                 console.StandardInput.WriteLine("s");
                 WaitFor(() => Log().Contains("スケジュール 3 (console) は無効です"));
@@ -192,6 +216,97 @@ namespace Elysium.K2.Tests
                 Assert.Equal("", Controller("AutoRegisterService", "stop", "30000"));
             }
             Assert.StartsWith("Failed to Execute AutoRegisterElevatedServiceController|Wrong Number of Argument: 2", Controller("AutoRegisterService", "start"));
+        }
+
+        [Fact]
+        public void StopWhileABatchRunsEndsAndTheRegistersGoOnAtTheNextStart()
+        {
+            WriteSchedule(6, "stopping", WatchDir(6, "e.stp", "f.stp"), "*.stp");
+            int entries = EntryRequests();
+            Assert.Equal("", Controller("AutoRegisterService", "start", "30000"));
+            try
+            {
+                Fire(ManagerEvent.ManagerEventType.ManualExecutionRequested, 6);
+                // the JobEntry ends during the stop, and its register goes no further
+                WaitFor(() => Log().Contains("JobEntry.exe -U u -W p -S 1 -F"));
+                Assert.Equal("", Controller("AutoRegisterService", "stop", "30000"));
+                Assert.Contains("AutoRegisterService stopped", Log());
+                Assert.Equal("", Controller("AutoRegisterService", "start", "30000"));
+                WaitFor(() => Registers().Length == 2);
+            }
+            finally
+            {
+                Assert.Equal("", Controller("AutoRegisterService", "stop", "30000"));
+            }
+            Assert.Equal(entries + 2, EntryRequests());
+        }
+
+        [Fact]
+        public void RestartedRegistersResumeAtTheStepThatCouldNotReachTheServer()
+        {
+            WriteSchedule(1, "resume", WatchDir(7), "*.stp", status: 1);
+            // job 1 of the stand-in has succeeded; the last JobState of 50 and JobDownload of 51 ended 3005
+            foreach (var register in new[] { Tuple.Create(50, "<JobStateResultCode>3005</JobStateResultCode><Status>9999</Status>"),
+                Tuple.Create(51, "<JobStateResultCode>0000</JobStateResultCode><Status>0004</Status><JobDownloadResultCode>3005</JobDownloadResultCode>") })
+            {
+                string dir = Path.Combine(Service, "work", register.Item1.ToString());
+                File(Directory.CreateDirectory(Path.Combine(dir, "input")).FullName, "g.stp");
+                System.IO.File.Copy(Path.Combine(Schedules, "1.xml"), Path.Combine(dir, "schedule.xml"));
+                File(dir, "status.xml", "<AutoRegisterStatus xmlns=\"Elysium.K2\"><RegisterId>" + register.Item1 + "</RegisterId><ModelFileName>g.stp</ModelFileName>"
+                    + "<JobEntryResultCode>0000</JobEntryResultCode><ShouldRetry>true</ShouldRetry><Jobs><Job><Id>1</Id><UniqueAlias>job-1</UniqueAlias>"
+                    + register.Item2 + "</Job></Jobs></AutoRegisterStatus>");
+            }
+            int entries = EntryRequests();
+            Assert.Equal("", Controller("AutoRegisterService", "start", "30000"));
+            try
+            {
+                WaitFor(() => Registers().SequenceEqual(new[] { "50", "51" }));
+            }
+            finally
+            {
+                Assert.Equal("", Controller("AutoRegisterService", "stop", "30000"));
+            }
+            Assert.Equal(entries, EntryRequests());
+            foreach (var id in new[] { "50", "51" })
+            {
+                Assert.Equal("RegisterStatus:Success", System.IO.File.ReadAllLines(Path.Combine(Output, "register", "1_" + id + ".txt"))[0].TrimStart('\uFEFF'));
+            }
+        }
+
+        [Fact]
+        public void EventsStillReachTheServiceLongAfterItStarts()
+        {
+            Assert.Equal("", Controller("AutoRegisterService", "start", "30000"));
+            try
+            {
+                Fire(ManagerEvent.ManagerEventType.Updated, 9);
+                Thread.Sleep(21000);
+                Fire(ManagerEvent.ManagerEventType.Enabled, 9);
+            }
+            finally
+            {
+                Assert.Equal("", Controller("AutoRegisterService", "stop", "30000"));
+            }
+        }
+
+        [Fact]
+        public void DebugConsoleStopEndsTheListeningAndAStartListensAgain()
+        {
+            using (var console = StartConsole())
+            {
+                console.StandardInput.WriteLine("s");
+                Fire(ManagerEvent.ManagerEventType.Updated, 9);
+                console.StandardInput.WriteLine("o");
+                WaitFor(() => Log().Contains("AutoRegisterService stopped"));
+                Assert.Throws<RemotingException>(() => Events().Fire(ManagerEvent.ManagerEventType.Created, 9));
+                console.StandardInput.WriteLine("s");
+                Fire(ManagerEvent.ManagerEventType.Enabled, 9);
+                Assert.DoesNotContain("cannot listen", Log());
+                Assert.DoesNotContain("schedule event Created", Log());
+                console.StandardInput.WriteLine("q");
+                console.StandardInput.WriteLine();
+                Assert.True(console.WaitForExit(30000));
+            }
         }
     }
 }

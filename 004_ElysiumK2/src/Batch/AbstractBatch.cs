@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.AccessControl;
 using System.Text.RegularExpressions;
 
 namespace Elysium.K2.Batch
@@ -82,7 +83,9 @@ namespace Elysium.K2.Batch
                 if (!string.IsNullOrEmpty(logDir))
                 {
                     Directory.CreateDirectory(logDir);
-                    Logger.Output = new StreamWriter(Path.Combine(logDir, WorkDirName() + ".log"), true);
+                    // Shared and opened to append only, so batches running at once can each append to it.
+                    Logger.Output = new StreamWriter(new FileStream(Path.Combine(logDir, WorkDirName() + ".log"),
+                        FileMode.Append, FileSystemRights.AppendData, FileShare.ReadWrite, 4096, FileOptions.None));
                 }
                 LOG.Dump("args", args);
                 try

@@ -167,15 +167,12 @@ namespace Elysium.K2.AutoRegister
                         {
                             var rs = WatchSettings.WatchFilePatterns.Select(pattern => ConvertToRegex(pattern));
                             var files = s.WatchSettings.WatchFilePatterns.Select(pattern => pattern.Replace("*", ""));
-                            foreach (var r in rs)
+                            // 逆向き(相手のパターンがこちらを含む)も調べ、重複は一度だけ記録する
+                            var otherRs = s.WatchFilePatternsAsRegex();
+                            var ownFiles = WatchSettings.WatchFilePatterns.Select(pattern => pattern.Replace("*", ""));
+                            if (rs.Any(r => files.Any(f => r.IsMatch(f))) || otherRs.Any(r => ownFiles.Any(f => r.IsMatch(f))))
                             {
-                                foreach (var f in files)
-                                {
-                                    if (r.IsMatch(f))
-                                    {
-                                        list.Add("監視ファイル重複");
-                                    }
-                                }
+                                list.Add("監視ファイル重複");
                             }
                         }
                     }
@@ -243,12 +240,12 @@ namespace Elysium.K2.AutoRegister
             int starIndex = pattern.IndexOf('*');
             if (starIndex < 0)
             {
-                return new Regex(Regex.Escape(pattern), RegexOptions.IgnoreCase);
+                return new Regex(string.Format("^{0}$", Regex.Escape(pattern)), RegexOptions.IgnoreCase);
             }
 
             String prefix = pattern.Substring(0, starIndex);
             String suffix = pattern.Substring(starIndex + 1, pattern.Length - (starIndex + 1));
-            return new Regex(string.Format("^{0}.*{1}$", Regex.Escape(prefix), Regex.Escape(suffix)), RegexOptions.IgnoreCase);
+            return new Regex(string.Format("^{0}.*{1}$", Regex.Escape(prefix), Regex.Escape(suffix).Replace(@"\*", ".*")), RegexOptions.IgnoreCase);
         }
 
         public override String ToString()
@@ -273,7 +270,7 @@ namespace Elysium.K2.AutoRegister
                 WatchPriority = 99, // 監視優先度 / required element
                 WatchSchedule = new WatchSchedule() // 監視スケジュール / required element
                 {
-                    Date = new DateTime(2013,1,DateTime.Now.Day), // 年月日 / default 初回登録日付 / optional element
+                    Date = DateTime.Today, // 年月日 / default 初回登録日付 / optional element
                     DateSpecified = true,
                     DayOfWeek = new int[] { }, // 曜日 / optional element
                     Interval = 1, // インターバル / optional element

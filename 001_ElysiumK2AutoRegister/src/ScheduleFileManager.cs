@@ -157,16 +157,16 @@ namespace Elysium.K2.AutoRegister
                 {
                     var file = XmlFile.Serialize(tmpl);
                     var bytes = file.GetBytes();
-                    // FileMode.Create replaces a file that appeared after the Exists check, so the
-                    // Exists check is the only guard against overwriting.
-                    this.AwaitLockAcquired(path, FileMode.Create, FileAccess.Write, FileShare.None, fs =>
+                    // FileMode.CreateNew fails on a file that appeared after the Exists check, so
+                    // another process's schedule is never overwritten.
+                    this.AwaitLockAcquired(path, FileMode.CreateNew, FileAccess.Write, FileShare.None, fs =>
                     {
                         fs.Write(bytes, 0, bytes.Length);
                     });
 
                     return tmpl;
                 }
-                catch (IOException)
+                catch (Exception ex) when (ex is IOException || ex is TimeoutException)
                 {
                     Thread.Sleep(50);
                     continue;
@@ -192,10 +192,10 @@ namespace Elysium.K2.AutoRegister
                 {
                     fs = new FileStream(path, mode, access, share);
                 }
-                catch (IOException ex)
+                catch (IOException ex) when (!(ex is FileNotFoundException))
                 {
                     // Gives up once more than 10 seconds have passed since the first attempt; with
-                    // 500 ms sleeps that is about 20 tries.
+                    // 500 ms sleeps that is about 20 tries. A missing file is thrown at once.
                     if (10000 < sw.ElapsedMilliseconds)
                     {
                         sw.Stop();
@@ -280,8 +280,7 @@ namespace Elysium.K2.AutoRegister
                     schedule.IsParseSucceeded = false;
                     schedule.ParseFailedErrorMessage = ex.Message;
                     schedule.ParseFailedFilePath = path;
-                    // On a parse failure the file has already been truncated by the finally block
-                    // and nothing is written back.
+                    // On a parse failure the file is kept as it is and nothing is written back.
                     return;
                 }
                 finally
@@ -290,7 +289,7 @@ namespace Elysium.K2.AutoRegister
                     fs.Position = 0;
                     // Rewind and truncate so the new XML fully replaces the old content instead of
                     // leaving trailing bytes.
-                    fs.SetLength(0);
+                    if (old != null) fs.SetLength(0);
                 }
 
                 // AutoRepeatが更新してる可能性があるので最終実行日時がnewerだったら上書きしない
@@ -329,9 +328,13 @@ namespace Elysium.K2.AutoRegister
                 }
                 catch (Exception ex)
                 {
+                    // A blank schedule stands in for the unreadable file, which is kept as it is
+                    // and not written back.
+                    schedule = Schedule.NewBlankSchedule();
                     schedule.IsParseSucceeded = false;
                     schedule.ParseFailedErrorMessage = ex.Message;
                     schedule.ParseFailedFilePath = path;
+                    return;
                 }
                 finally
                 {
@@ -341,7 +344,7 @@ namespace Elysium.K2.AutoRegister
 
                     // XMLシリアライザに渡したので冒頭に戻す
                     fs.Position = 0;
-                    fs.SetLength(0);
+                    if (schedule.IsParseSucceeded) fs.SetLength(0);
                 }
 
                 byte[] buf = XmlFile.Serialize(schedule).GetBytes();
@@ -362,8 +365,9 @@ namespace Elysium.K2.AutoRegister
         /// <param name="scheduleId">監視設定のId</param>
         public Schedule Enable(Int32 scheduleId)
         {
-            // Find returns null when the file is missing, so target would be null here.
+            // Find returns null when the file is missing, and so does this.
             Schedule target = this.Find(scheduleId);
+            if (target == null) return null;
             target.Status = ScheduleStatus.Enabled.Value;
 
             return this._UpdateFile(target);
@@ -372,6 +376,7 @@ namespace Elysium.K2.AutoRegister
         public Schedule Disable(Int32 scheduleId)
         {
             Schedule target = this.Find(scheduleId);
+            if (target == null) return null;
             target.Status = ScheduleStatus.Disabled.Value;
 
             return this._UpdateFile(target);

@@ -66,6 +66,9 @@ namespace Elysium.K2.AutoRegister
                     startTimeout = new TimeSpan(0, 0, 0, 0, int.Parse(args[3]));
                     optArgument = args.Skip(4).ToArray();
                     break;
+
+                default:
+                    throw new Exception(string.Format("Unknown Command: {0}", args[1]));
             }
         }
 

@@ -16,6 +16,7 @@ namespace Elysium.K2.AutoRegister
                 Console.WriteLine("Failed to Execute AutoRegisterElevatedServiceController");
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
+                Environment.ExitCode = 1;
             }
         }
     }

@@ -30,7 +30,8 @@ namespace Elysium.K2.AutoRegister
                 PrintUsage();
                 for (; ; )
                 {
-                    String cmd = Console.ReadLine().ToLower();
+                    // The end of the input stops the service and exits, as q does.
+                    String cmd = (Console.ReadLine() ?? "q").ToLower();
 
                     if (cmd == "s")
                     {

@@ -72,7 +72,7 @@ namespace Elysium.K2.AutoRegister
                 if (Schedule.IsEnabled())
                 {
                     timer = new ScheduledTimer();
-                    if (timer.SetTimer(Schedule.WatchSettings.WatchSchedule, TimerCallback, null) != null)
+                    if (timer.SetTimer(Schedule.WatchSettings.WatchSchedule, TimerCallback, timer) != null)
                     {
                         LOG.Log(Message.WatchScheduled, Schedule.Id, Schedule.Name, timer.ETA);
                     }
@@ -91,14 +91,22 @@ namespace Elysium.K2.AutoRegister
 
         /// <summary>
         /// Clears the timer before watching so Start can arm a new one. A schedule that fails
-        /// validation is not rescheduled.
+        /// validation is not rescheduled, nor is a timer that UpdateSchedule or Stop has replaced
+        /// since it was armed (stateInfo is that timer).
         /// </summary>
         private void TimerCallback(object stateInfo)
         {
-            timer = null;
-            if (Watch())
+            lock (_scheduleMutex)
             {
-                SetTimer();
+                if (timer != stateInfo)
+                {
+                    return;
+                }
+                timer = null;
+                if (Watch())
+                {
+                    SetTimer();
+                }
             }
         }
 

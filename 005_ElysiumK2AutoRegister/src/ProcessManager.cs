@@ -29,9 +29,9 @@ namespace Elysium.K2.AutoRegister
 
             public String Command
             {
-                // Reads the process's start arguments, so it is used only as a log label and never
-                // as a key.
-                get { return Process.Process.StartInfo.Arguments; }
+                // Reads the process's program and start arguments, so it is used only as a log label
+                // and never as a key.
+                get { return Process.Process.StartInfo.FileName + " " + Process.Process.StartInfo.Arguments; }
             }
 
             public Action<CommandResult, CommandException> Callback
@@ -128,6 +128,7 @@ namespace Elysium.K2.AutoRegister
             {
                 throw new InvalidOperationException();
             }
+            _cancelled = false;
             monitorThread = new Thread(KeepMonitor);
             monitorThread.Start();
         }

@@ -103,15 +103,13 @@ namespace Elysium.K2.AutoRegister
                 {
                     try
                     {
-                        // A value too large for int throws OverflowException, which is not caught
-                        // here, so such a value escapes Initialize.
                         if (int.Parse(check) < intPositive)
                         {
                             LOG.Log(Message.ServiceConfInvalidInteger, intPositive, intKey, check, Location);
                             causesError = true;
                         }
                     }
-                    catch (FormatException)
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
                     {
                         LOG.Log(Message.ServiceConfInvalidInteger, intPositive, intKey, check, Location);
                         causesError = true;
@@ -144,7 +142,7 @@ namespace Elysium.K2.AutoRegister
                             causesError = true;
                         }
                     }
-                    catch (FormatException)
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
                     {
                         LOG.Log(Message.ServiceConfInvalidInteger, integerZero, intKey, check, Location);
                         causesError = true;

@@ -204,7 +204,7 @@ namespace Elysium.K2.Batch
             {
                 ZipDownloadedFiles(srcDir, dstDir, res.zip_file_name);
             }
-            else if (commandGiveZip)
+            else if (commandGiveZip && !zipFlg)
             {
                 // When -Z is set, the zip is named after the batch time, e.g.
                 // "20240101_093000.zip".
@@ -217,7 +217,7 @@ namespace Elysium.K2.Batch
             }
         }
 
-        public void CopyChildren(DirectoryInfo srcParentDir, DirectoryInfo dstParentDir)
+        public void CopyChildren(DirectoryInfo srcParentDir, DirectoryInfo dstParentDir, bool isDownloadDir = true)
         {
             if (!dstParentDir.Exists)
             {
@@ -233,10 +233,9 @@ namespace Elysium.K2.Batch
                 files = srcParentDir.GetFiles();
                 dirs = srcParentDir.GetDirectories();
             });
-            // An empty source folder is reported as FILE_NOT_FOUND_ON_DOWNDIR, but a
-            // FILE_IS_DELETED code from the server is kept. This check runs for every recursed
-            // subfolder too, so any empty subfolder sets the code.
-            if (files.Length == 0 && dirs.Length == 0
+            // An empty download folder is reported as FILE_NOT_FOUND_ON_DOWNDIR, but a
+            // FILE_IS_DELETED code from the server is kept. An empty subfolder is only copied.
+            if (isDownloadDir && files.Length == 0 && dirs.Length == 0
                 && this.Result.result_code != Common.ResultCode.FILE_IS_DELETED)
             {
                 this.Result.result_code = Common.ResultCode.FILE_NOT_FOUND_ON_DOWNDIR;
@@ -259,7 +258,7 @@ namespace Elysium.K2.Batch
 
             foreach (DirectoryInfo dir in dirs)
             {
-                this.CopyChildren(dir, new DirectoryInfo(Path.Combine(dstParentDir.FullName, dir.Name)));
+                this.CopyChildren(dir, new DirectoryInfo(Path.Combine(dstParentDir.FullName, dir.Name)), false);
             }
         }
 

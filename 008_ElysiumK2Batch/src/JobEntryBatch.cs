@@ -991,9 +991,9 @@ namespace Elysium.K2.Batch
 
                         foreach (string extension in mimeTypeInfo.extensions_list[i])
                         {
-                            // Here the extension match is case-sensitive and not anchored at the
-                            // start, unlike the IgnoreCase checks used elsewhere.
-                            Regex regex = new Regex(@"\." + extension + "$");
+                            // Case is ignored, as in the checks of the other input paths; the match
+                            // is not anchored at the start.
+                            Regex regex = new Regex(@"\." + extension + "$", RegexOptions.IgnoreCase);
                             if (regex.IsMatch(path))
                             {
                                 return i;
@@ -1352,20 +1352,21 @@ namespace Elysium.K2.Batch
             [SuppressMessage("Style", "IDE1006:命名スタイル", Justification = "K2サーバのinterfaceに準拠しているため、命名に一貫性がない")]
             private void SetValueSingleOrMultiple(string value)
             {
-                // The first value replaces an XML default. After that, each repeated -p for the
-                // same key accumulates: one value, then two in multiple_values, then appended to
-                // the array.
+                // The first value replaces an XML default, single or multiple. After that, each
+                // repeated -p for the same key accumulates: one value, then two in multiple_values,
+                // then appended to the array.
                 if (isDefault)
                 {
                     isDefault = false;
                     cp.value = value;
+                    cp.multiple_values = null;
                     return;
                 }
 
                 var multipleValues = cp.multiple_values;
-                // This throws when multiple_values is null, as it can be for a parameter read from
-                // the XML that carries only value.
-                if (multipleValues.Length != 0)
+                // multiple_values is null for a parameter read from the XML that carries only
+                // value.
+                if (multipleValues != null && multipleValues.Length != 0)
                 {
                     cp.multiple_values = this.Add(multipleValues, value);
                     return;

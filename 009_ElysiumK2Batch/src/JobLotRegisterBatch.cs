@@ -134,12 +134,11 @@ namespace Elysium.K2.Batch
             // Returns null for unknown keys so the caller can treat the placeholder as unmatched.
             if (keyName == "ResultCode")
                 return Result.result_code;
-            // Assumes job_lot is present in the response; on a failed registration this key may
-            // not be resolvable.
+            // A failed registration's response has no job_lot, so its keys stay unmatched.
             if (keyName == "JobLot[id]")
-                return Result.job_lot.id.ToString();
+                return Result.job_lot?.id.ToString();
             if (keyName == "JobLot[unique_alias]")
-                return Result.job_lot.unique_alias;
+                return Result.job_lot?.unique_alias;
             return null;
         }
         #endregion AbstractCgiBatch実装

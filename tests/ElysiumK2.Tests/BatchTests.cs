@@ -127,6 +127,7 @@ namespace Elysium.K2.Tests
             lines = Run("JobEntry", "-U", "u", "-W", "p", "-S", "2", "-f", "cmp.left", top, "-f", "cmp.right", c1,
                 "-f", "cmp.left", Path.Combine(dir, "part1.stp"), "-f", "cmp.right", c2).Item2;
             Assert.Equal("0000,2", lines[0]);
+            Assert.Equal("0000,1", Run("JobEntry", "-U", "u", "-W", "p", "-S", "2", "-f", "cmp.left", File(dir, "UP.STP"), "-f", "cmp.right", c1).Item2[0]);
             Assert.Equal("0001,", Run("JobEntry", "-U", "u", "-W", "p", "-S", "2", "-f", "cmp.none", top).Item2[0]);
             Assert.Equal("4207,", Run("JobEntry", "-U", "u", "-W", "p", "-S", "2", "-f", "cmp.left", c1).Item2[0]);
         }
@@ -138,8 +139,10 @@ namespace Elysium.K2.Tests
             string a = File(dir, "a.stp");
             string xml = File(dir, "req.xml", "<job_entry_request xmlns=\"Elysium.K2\"><components><component><name>conv</name><parameters>"
                 + "<parameter><key_name>mode</key_name><value>fast</value></parameter><parameter><key_name>tol</key_name><value>1</value></parameter>"
+                + "<parameter><key_name>step</key_name><value>1</value></parameter><parameter><key_name>axes</key_name><multiple_values><value>x</value><value>y</value></multiple_values></parameter>"
                 + "</parameters></component></components></job_entry_request>");
             var lines = Run("JobEntry", "-U", "u", "-W", "p", "-S", "1", "-X", xml, "-F", a, "-p", "conv.mode", "slow", "text",
+                "-p", "conv.step", "2", "number", "-p", "conv.step", "3", "number", "-p", "conv.axes", "z", "text",
                 "-p", "conv.lay", "A", "text", "-p", "conv.lay", "B", "text", "-p", "conv.out", "1:dir", "ftp_out",
                 "-p", "conv.pw", "s", "password", "-p", "conv.sub.depth", "3", "number").Item2;
             Assert.Equal("0000,1", lines[0]);
@@ -147,6 +150,8 @@ namespace Elysium.K2.Tests
             Assert.Contains("{\"key_name\":\"mode\",\"value\":\"slow\"", entry);
             Assert.Contains("{\"key_name\":\"tol\",\"value\":\"1\"", entry);
             Assert.Contains("\"multiple_values\":[\"A\",\"B\"]", entry);
+            Assert.Contains("{\"key_name\":\"step\",\"value\":null,\"directory_path\":null,\"multiple_values\":[\"2\",\"3\"]", entry);
+            Assert.Contains("{\"key_name\":\"axes\",\"value\":\"z\",\"directory_path\":null,\"multiple_values\":null", entry);
             Assert.Contains("\"file_server_id\":1,\"directory_path\":\"dir\"", entry);
             Assert.Contains("\"value_type\":\"password\",\"value\":\"s\"", entry);
             Assert.Contains("\"sub_components\":[{\"name\":\"sub\",\"parameters\":[{\"key_name\":\"depth\",\"value\":\"3\"", entry);
@@ -168,7 +173,7 @@ namespace Elysium.K2.Tests
             Assert.Contains("{\"key_name\":\"memo\",\"value\":\"hi\"}", sent);
             Assert.Contains("{\"permission_code\":2,\"login_name\":[\"alice\"],\"group_id\":[7]", sent);
             Assert.Contains("{\"permission_code\":3,\"login_name\":null,\"group_id\":null,\"group_internal_name\":[\"ops\"]}", sent);
-            Assert.Equal("4109,", Run("JobLotRegister", "-U", "u", "-W", "p", "-T", "1", "-N", name).Item2[0]);
+            Assert.Equal(new[] { "4109,", "4109 [JobLot[id]]" }, Run("JobLotRegister", "-U", "u", "-W", "p", "-T", "1", "-N", name, "-P", "[ResultCode] [JobLot[id]]").Item2);
             Assert.Equal("4018,", Run("JobLotRegister", "-U", "u", "-W", "p", "-T", "9", "-N", name + "x").Item2[0]);
             Assert.Equal("0001,", Run("JobLotRegister", "-U", "u", "-W", "p", "-T", "1", "-N", name + "y", "-a", "due", "2025-13-05", "date").Item2[0]);
             Assert.Equal("0001,", Run("JobLotRegister", "-U", "u", "-W", "p", "-T", "1", "-N", name + "y", "-a", "due", "x", "color").Item2[0]);
@@ -270,6 +275,17 @@ namespace Elysium.K2.Tests
         public void TokenizerKeepsQuotedBlanks()
         {
             Assert.Equal(new[] { "-U", "u", "-M", "a b", "" }, CommandArgTokenizer.Tokenize(" -U u  -M \"a b\" \"\""));
+        }
+    }
+
+    public class FileUtilTests
+    {
+        [Fact]
+        public void RelativePathsAcceptABaseEndingInASeparator()
+        {
+            Assert.Equal(Path.Combine("a", "b.txt"), FileUtil.AsRelativePath("/tmp/up/", "/tmp/up/a/b.txt"));
+            Assert.Equal(Path.Combine("tmp", "x"), FileUtil.AsRelativePath("/", "/tmp/x"));
+            Assert.Throws<System.ArgumentException>(() => FileUtil.AsRelativePath("/tmp/up/", "/tmp/upper/x"));
         }
     }
 }

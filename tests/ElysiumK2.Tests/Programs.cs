@@ -54,7 +54,6 @@ namespace Elysium.K2.Tests
                 RedirectStandardOutput = true,
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            start.EnvironmentVariables["ComSpec"] = Path.Combine(Root, "stubs", "cmd", "cmd");
             using (var p = Process.Start(start))
             {
                 string output = p.StandardOutput.ReadToEnd();

@@ -6,6 +6,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
+using Elysium.K2.AutoRegister;
 using Elysium.K2.AutoRegister.Remoting;
 using Xunit;
 using static Elysium.K2.Tests.StubServer;
@@ -101,7 +102,6 @@ namespace Elysium.K2.Tests
         {
             var start = new ProcessStartInfo("mono", Path.Combine(Bin, "AutoRegisterServiceDebugConsole.exe")) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            start.EnvironmentVariables["ComSpec"] = Path.Combine(Root, "stubs", "cmd", "cmd");
             return Process.Start(start);
         }
 
@@ -119,7 +119,7 @@ namespace Elysium.K2.Tests
         [Fact]
         public void ServiceRegistersTheWatchedFilesUntilTheyEndInResultOrBad()
         {
-            string dir = WatchDir(1, "a.stp", "b.stp", "c.txt", "skip.csv");
+            string dir = WatchDir(1, "a.stp", "Bob's (v2) b.stp", "c.txt", "skip.csv");
             WriteSchedule(1, "models", dir, "*.stp");
             WriteSchedule(2, "refused", dir, "*.txt", download: "-U u -W p");
             Assert.Equal("", Controller("AutoRegisterService", "start", "30000"));
@@ -216,6 +216,9 @@ namespace Elysium.K2.Tests
                 Assert.Equal("", Controller("AutoRegisterService", "stop", "30000"));
             }
             Assert.StartsWith("Failed to Execute AutoRegisterElevatedServiceController|Wrong Number of Argument: 2", Controller("AutoRegisterService", "start"));
+            var (code, output) = Run("AutoRegisterServiceControllerCommand", "AutoRegisterService", "strat", "30000");
+            Assert.Equal(1, code);
+            Assert.Equal("Unknown Command: strat", output[1]);
         }
 
         [Fact]
@@ -307,6 +310,24 @@ namespace Elysium.K2.Tests
                 console.StandardInput.WriteLine();
                 Assert.True(console.WaitForExit(30000));
             }
+        }
+    }
+
+    public class ScheduleTests
+    {
+        static Schedule Watching(int id, params string[] patterns)
+        {
+            return new Schedule { Id = id, Name = "s" + id, WatchSettings = new WatchSettings { WatchDirectory = "/tmp", WatchFilePatterns = patterns, WatchSchedule = new WatchSchedule() } };
+        }
+
+        [Fact]
+        public void PatternsMatchWholeNamesAndEveryWildcardAndOverlapsAreFoundBothWays()
+        {
+            var regexes = Watching(1, "a.stp", "p*_*.stp").WatchFilePatternsAsRegex();
+            Assert.Equal(new[] { "a.stp", "p1_2.stp" }, new[] { "a.stp", "xa.stp", "a.stp.bak", "p1_2.stp", "p1.stp" }.Where(n => regexes.Any(r => r.IsMatch(n))));
+            Schedule exact = Watching(1, "a.stp"), wide = Watching(2, "*.stp", "*.txt");
+            Assert.Equal(new[] { "監視ファイル重複" }, exact.Validate(new[] { exact, wide }));
+            Assert.Empty(exact.Validate(new[] { exact, Watching(3, "xa.stp") }));
         }
     }
 }

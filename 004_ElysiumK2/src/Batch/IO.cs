@@ -30,6 +30,8 @@ namespace Elysium.K2.Batch
             {IOType.CopyRemoteToLocal, Common.ResultCode.FILE_TRANSMIT_ERROR},
             {IOType.MoveLocalToRemote, Common.ResultCode.FILE_TRANSMIT_ERROR},
             {IOType.MoveRemoteToLocal, Common.ResultCode.FILE_TRANSMIT_ERROR},
+            {IOType.ReadRemoteWriteLocal, Common.ResultCode.FILE_TRANSMIT_ERROR},
+            {IOType.ReadLocalWriteRemote, Common.ResultCode.FILE_TRANSMIT_ERROR},
             {IOType.DeleteLocal, Common.ResultCode.FILE_ERROR},
             {IOType.DeleteRemote, Common.ResultCode.REMOTE_FILE_ERROR}
         };
@@ -161,8 +163,6 @@ namespace Elysium.K2.Batch
                 }
 
                 LOG.Log("tried {0} times, but was not recovered", RETRY, caught);
-                // RESULT_CODE_MAP has no entry for ReadRemoteWriteLocal or ReadLocalWriteRemote,
-                // so those types throw KeyNotFoundException here.
                 throw new BatchException(caught)
                 {
                     resultCode = RESULT_CODE_MAP[ioType]

@@ -1,8 +1,5 @@
 namespace Elysium.K2.Batch
 {
-    /// <summary>
-    /// ReadRemoteWriteLocal and ReadLocalWriteRemote have no entry in IO.RESULT_CODE_MAP.
-    /// </summary>
     public enum IOType
     {
         InfoLocal,

@@ -31,12 +31,10 @@ namespace Elysium.K2.Util
                 throw new ArgumentException();
             }
 
-            // ComSpec names the Windows command interpreter; /C makes it exit after running the
-            // line.
-            string cmd = System.Environment.GetEnvironmentVariable("ComSpec");
-            // The whole escaped line sits inside one outer pair of quotes, e.g. ["dir", "a b"]
-            // gives /C "dir "a b"".
-            string arguments = "/C \"" + EscapeJoin(args, " ") + "\"";
+            // The first argument is the program, started directly with the others as its argument
+            // list, so no command interpreter reads them, e.g. ["a.exe", "a b"] gives a.exe "a b".
+            string cmd = args[0];
+            string arguments = EscapeJoin(args.Skip(1).ToArray(), " ");
 
             ProcessStartInfo start = new ProcessStartInfo() {
                 FileName = cmd,
@@ -57,15 +55,15 @@ namespace Elysium.K2.Util
             return string.Join(separator, values.Select((v) => Escape(v)));
         }
 
-        // for windows only
+        // One argument of a program's command line: an empty value or one with a blank, a quote
+        // or a backslash is quoted, its quotes and the backslashes before a quote or the closing
+        // quote escaped with a backslash; all others pass through unchanged.
         public static string Escape(string value)
         {
-            // Only values containing a space, & or ^ are quoted; all others pass through
-            // unchanged.
-            if (!Regex.Match(value, "[ &^]").Success) {
+            if (value.Length > 0 && !Regex.Match(value, @"[\s""'\\]").Success) {
                 return value;
             }
-            return "\"" + value.Replace("\"", @"\""") + "\"";
+            return "\"" + Regex.Replace(value, @"(\\*)(?=""|$)", "$1$1").Replace("\"", @"\""") + "\"";
         }
     }
 }

@@ -9,8 +9,9 @@ namespace Elysium.K2.Util
         public static string AsRelativePath(string basePath, string absPath)
         {
             // The trailing separator stops base C:\a from matching C:\ab and keeps the result free
-            // of a leading separator, e.g. base C:\a and C:\a\b\c.txt give b\c.txt.
-            basePath = Path.GetFullPath(basePath) + Path.DirectorySeparatorChar;
+            // of a leading separator, e.g. base C:\a and C:\a\b\c.txt give b\c.txt. One given with
+            // the base, as in C:\a\ or a drive root, is trimmed first.
+            basePath = Path.GetFullPath(basePath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             absPath = Path.GetFullPath(absPath);
 
             // Case is ignored, as Windows paths are case-insensitive.

@@ -45,15 +45,15 @@ namespace Elysium.K2.Util
             string[] lines = File.ReadAllLines(path, enc);
             foreach (var line in lines) {
                 if (line.Trim().Length == 0) continue; // skip blank line
-                // Only lines with ; or [ in the first column are skipped; indented ones are parsed
-                // as entries.
-                if (line.StartsWith(";")) continue; // skip comment
-                if (line.StartsWith("[")) continue; // skip section
+                // Lines with ; or [ as their first non-blank character are skipped.
+                if (line.TrimStart().StartsWith(";")) continue; // skip comment
+                if (line.TrimStart().StartsWith("[")) continue; // skip section
 
                 // Splits at the first '=' only, so values may contain '='; nothing is trimmed. A
-                // line without '=' or a repeated key throws.
+                // line without '=' throws; a repeated key, as in another section, takes the last
+                // value.
                 string[] str = line.Split(new char[] { '=' }, 2);
-                entries.Add(str[0], str[1]);
+                entries[str[0]] = str[1];
             }
         }
     }

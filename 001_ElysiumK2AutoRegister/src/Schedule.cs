@@ -165,12 +165,8 @@ namespace Elysium.K2.AutoRegister
                         // 監視ディレクトリが同じだった場合
                         if (diA.FullName == diB.FullName)
                         {
-                            var rs = WatchSettings.WatchFilePatterns.Select(pattern => ConvertToRegex(pattern));
-                            var files = s.WatchSettings.WatchFilePatterns.Select(pattern => pattern.Replace("*", ""));
-                            // 逆向き(相手のパターンがこちらを含む)も調べ、重複は一度だけ記録する
-                            var otherRs = s.WatchFilePatternsAsRegex();
-                            var ownFiles = WatchSettings.WatchFilePatterns.Select(pattern => pattern.Replace("*", ""));
-                            if (rs.Any(r => files.Any(f => r.IsMatch(f))) || otherRs.Any(r => ownFiles.Any(f => r.IsMatch(f))))
+                            // 両方向の重複を ValidatesSingularityOfMonitoringSchedule と同じ規則で調べ、一度だけ記録する
+                            if (!ValidatesSingularityOfMonitoringSchedule(new[] { s }).Succeeded)
                             {
                                 list.Add("監視ファイル重複");
                             }

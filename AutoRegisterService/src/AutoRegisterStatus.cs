@@ -31,8 +31,7 @@ namespace Elysium.K2.AutoRegister
             LOG.Log(Message.ARStatDeserialize, registerId, path);
             try
             {
-                AutoRegisterStatus status = new XmlFile(path).Deserialize<AutoRegisterStatus>();
-                return status;
+                return new XmlFile(path).Deserialize<AutoRegisterStatus>();
             }
             catch (Exception e)
             {
@@ -277,7 +276,7 @@ namespace Elysium.K2.AutoRegister
         /// </summary>
         private String DetermineRegisterStatus()
         {
-            if (this.JobEntryResultCode != "0000")
+            if (this.JobEntryResultCode != Common.ResultCode.SUCCEEDED)
             {
                 return "Failure";
             }
@@ -289,8 +288,8 @@ namespace Elysium.K2.AutoRegister
                 {
                     // ジョブステータス取得時に失敗していなくても、ダウンロード失敗していたら失敗としてみなしたい
                     // ジョブ状態（取得失敗）と記録されているのが不自然なので
-                    bool downloadFailed = this.HasTriedJobDownload(job.Id) && (job.JobDownloadResultCode != "0000");
-                    if (job.JobStateResultCode == "0000" && job.Status == "0004" && !downloadFailed)
+                    bool downloadFailed = this.HasTriedJobDownload(job.Id) && (job.JobDownloadResultCode != Common.ResultCode.SUCCEEDED);
+                    if (job.JobStateResultCode == Common.ResultCode.SUCCEEDED && job.Status == JobStatusCode.Succeeded.Value && !downloadFailed)
                     {
                         reqFailed = false;
                     }
@@ -415,7 +414,7 @@ namespace Elysium.K2.AutoRegister
             {
                 return true;
             }
-            if (j.JobStateResultCode != "0000")
+            if (j.JobStateResultCode != Common.ResultCode.SUCCEEDED)
             {
                 return false;
             }
@@ -431,13 +430,13 @@ namespace Elysium.K2.AutoRegister
         {
             // Also true when no state has been queried yet, because a null code differs from
             // "0000".
-            return FindJobById(jobId).JobStateResultCode != "0000";
+            return FindJobById(jobId).JobStateResultCode != Common.ResultCode.SUCCEEDED;
         }
 
         public bool HasJobSucceeded(int jobId)
         {
             AutoRegisterStatusJob j = FindJobById(jobId);
-            return (j.JobStateResultCode == "0000") && (j.Status == JobStatusCode.Succeeded.Value);
+            return (j.JobStateResultCode == Common.ResultCode.SUCCEEDED) && (j.Status == JobStatusCode.Succeeded.Value);
         }
 
         public JobStateTaskResult.Job RestoreJobStateTaskResult(int jobId)

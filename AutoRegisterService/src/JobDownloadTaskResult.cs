@@ -9,7 +9,7 @@ namespace Elysium.K2.AutoRegister
 
         public bool Success
         {
-            get { return ResultCode == "0000"; }
+            get { return ResultCode == Common.ResultCode.SUCCEEDED; }
         }
 
         /// <summary>
@@ -20,24 +20,24 @@ namespace Elysium.K2.AutoRegister
         {
             get
             {
-                return ResultCode == "3005" ||
-                       ResultCode == "3007";
+                return ResultCode == Common.ResultCode.ATS_CONNECT_FAILURE ||
+                       ResultCode == Common.ResultCode.ATS_COMMUNICATION_ERROR;
             }
         }
 
         public bool FileNotDefined
         {
-            get { return ResultCode == "4402"; }
+            get { return ResultCode == Common.ResultCode.NO_FILE_TO_DOWNLOAD; }
         }
 
         public bool FileDeleted
         {
-            get { return ResultCode == "4403"; }
+            get { return ResultCode == Common.ResultCode.FILE_IS_DELETED; }
         }
 
         public bool FileNotFound
         {
-            get { return ResultCode == "4410"; }
+            get { return ResultCode == Common.ResultCode.FILE_NOT_FOUND_ON_DOWNDIR; }
         }
 
         #region Sub classes

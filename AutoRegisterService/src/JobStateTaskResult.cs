@@ -9,15 +9,15 @@ namespace Elysium.K2.AutoRegister
 
         public bool Success
         {
-            get { return ResultCode == "0000"; }
+            get { return ResultCode == Common.ResultCode.SUCCEEDED; }
         }
 
         public bool ShouldRetry
         {
             get
             {
-                return ResultCode == "3005" ||
-                       ResultCode == "3007";
+                return ResultCode == Common.ResultCode.ATS_CONNECT_FAILURE ||
+                       ResultCode == Common.ResultCode.ATS_COMMUNICATION_ERROR;
             }
         }
 

@@ -89,14 +89,14 @@ namespace Elysium.K2.AutoRegister
             int intPositive = 1;
             // These are counts and must be at least 1. JobMonitorThreadLimit is checked only when
             // present, because it is not in requiredKeys.
-            string[] intKeys_1 = new string[] {
+            string[] positiveIntKeys = new string[] {
                 "AutomaticFileInjectionLimit",
                 "SimultaneousEntryFileLimit",
                 "SimultaneousJobStatusLimit",
                 "SimultaneousJobDownloadLimit",
                 "JobMonitorThreadLimit",
             };
-            foreach (string intKey in intKeys_1)
+            foreach (string intKey in positiveIntKeys)
             {
                 string check = file[intKey];
                 if (check != null)
@@ -119,7 +119,7 @@ namespace Elysium.K2.AutoRegister
             int integerZero = 0;
             // These are intervals and lifetimes, for which 0 is accepted and only negative values
             // fail.
-            string[] intKeys_2 = new string[] {
+            string[] nonNegativeIntKeys = new string[] {
                 "EntryProcessWaitFileMonitorInterval",
                 "EntryFileMonitorInterval",
                 "JobStatusMonitorInterval",
@@ -129,7 +129,7 @@ namespace Elysium.K2.AutoRegister
                 "SucceededResultFolderLifetime",
                 "FailedResultFolderLifetime",
             };
-            foreach (string intKey in intKeys_2)
+            foreach (string intKey in nonNegativeIntKeys)
             {
                 string check = file[intKey];
                 if (check != null)

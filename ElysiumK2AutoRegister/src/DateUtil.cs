@@ -121,9 +121,9 @@ namespace Elysium.K2.AutoRegister
         public static DateTime Nearest(DateTime oneDay, DateTime timeOfTheDay)
         {
             DateTime today = DateTime.Now;
-            var LASTDAYOFMONTH = new DateTime(today.Year, today.Month, 1).AddMonths(1).AddDays(-1).Day;
+            var lastDayOfThisMonth = new DateTime(today.Year, today.Month, 1).AddMonths(1).AddDays(-1).Day;
             // The day is clamped to the month's length, so day 31 in April becomes the 30th.
-            DateTime thisMonth = new DateTime(today.Year, today.Month, Math.Min(oneDay.Day, LASTDAYOFMONTH), timeOfTheDay.Hour, timeOfTheDay.Minute, timeOfTheDay.Second);
+            DateTime thisMonth = new DateTime(today.Year, today.Month, Math.Min(oneDay.Day, lastDayOfThisMonth), timeOfTheDay.Hour, timeOfTheDay.Minute, timeOfTheDay.Second);
             if (today < thisMonth)
                 return thisMonth;
             DateTime nextMonth = new DateTime(today.Year, today.Month, 1).AddMonths(1);

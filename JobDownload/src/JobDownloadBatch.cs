@@ -52,7 +52,7 @@ namespace Elysium.K2.Batch
 
         public override void Execute()
         {
-            using (var dummy = BatchEnv.Instance)
+            using (BatchEnv.Instance)
             {
                 var req = CreateRequest();
                 using (var client = new TransServer.TransClient(JobIni.ServerUrl, JobIni.Timeout))
@@ -69,8 +69,8 @@ namespace Elysium.K2.Batch
                         {
                             saveDir = JobIni.GetRequired("SAVEDIR");
                         }
-                        var csvName = this.Option["-F"];
-                        this.Result = client.JobDownloadDirect(req, saveDir, csvName);
+                        var fileName = this.Option["-F"];
+                        this.Result = client.JobDownloadDirect(req, saveDir, fileName);
                         return;
                     }
 
@@ -194,17 +194,17 @@ namespace Elysium.K2.Batch
             this.DownloadDir = dstDir;
 
             bool zipFlg = res.zip_flg.GetValueOrDefault();
-            bool commandGiveZip = Option.GetFlg("-Z", "1", "0");
-            bool zipIsPoor = Option.GetFlg("-E", "1", "0");
+            bool zipRequested = Option.GetFlg("-Z", "1", "0");
+            bool extractZip = Option.GetFlg("-E", "1", "0");
 
             // A server-zipped result is saved as that zip unless -E is set. With -E the files are
             // copied and any zip among them is unpacked instead. -Z only applies when the server
             // did not zip.
-            if (zipFlg && !zipIsPoor)
+            if (zipFlg && !extractZip)
             {
                 ZipDownloadedFiles(srcDir, dstDir, res.zip_file_name);
             }
-            else if (commandGiveZip && !zipFlg)
+            else if (zipRequested && !zipFlg)
             {
                 // When -Z is set, the zip is named after the batch time, e.g.
                 // "20240101_093000.zip".
@@ -224,7 +224,7 @@ namespace Elysium.K2.Batch
                 IO.Do(IOType.NewBuild, () => dstParentDir.Create());
             }
 
-            bool zipIsPoor = Option.GetFlg("-E", "1", "0");
+            bool extractZip = Option.GetFlg("-E", "1", "0");
 
             FileInfo[] files = null;
             DirectoryInfo[] dirs = null;
@@ -243,7 +243,7 @@ namespace Elysium.K2.Batch
 
             foreach (FileInfo file in files)
             {
-                if (zipIsPoor && FileUtil.LooksLikeZip(file))
+                if (extractZip && FileUtil.LooksLikeZip(file))
                 {
                     // Unzip goes through ExtractToDirectory, which throws if an entry's target
                     // file already exists. It does not overwrite like the copy branch does.

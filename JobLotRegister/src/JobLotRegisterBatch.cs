@@ -89,7 +89,7 @@ namespace Elysium.K2.Batch
 
         #endregion AbstractBatchフック
 
-        #region AbstractCgiBatchフック
+        #region AbstractBatchフック
 
         public override void Execute()
         {
@@ -125,9 +125,9 @@ namespace Elysium.K2.Batch
             }
         }
 
-        #endregion AbstractCgiBatchフック
+        #endregion AbstractBatchフック
 
-        #region AbstractCgiBatch実装
+        #region AbstractBatch実装
 
         protected override string ReplaceOneImpl(string keyName)
         {
@@ -141,7 +141,7 @@ namespace Elysium.K2.Batch
                 return Result.job_lot?.unique_alias;
             return null;
         }
-        #endregion AbstractCgiBatch実装
+        #endregion AbstractBatch実装
 
         /// <summary>依頼XMLファイルと拡張オプションを組み合わせてジョブロット登録リクエスト電文を生成する</summary>
         /// <exception cref="BatchException">指定のオプションに不備があった場合に送出</exception>
@@ -386,8 +386,7 @@ namespace Elysium.K2.Batch
                 string af = dateFormat + "Z";
                 try
                 {
-                    string converted = ToWebAPIFormat(BatchDateUtil.ParseExactAs(str, af));
-                    return converted;
+                    return ToWebAPIFormat(BatchDateUtil.ParseExactAs(str, af));
                 }
                 catch (FormatException)
                 {
@@ -395,8 +394,7 @@ namespace Elysium.K2.Batch
 
                 try
                 {
-                    string converted = ToWebAPIFormat(BatchDateUtil.ParseExactAsBatchTimeZone(str, dateFormat));
-                    return converted;
+                    return ToWebAPIFormat(BatchDateUtil.ParseExactAsBatchTimeZone(str, dateFormat));
                 }
                 catch (FormatException)
                 {

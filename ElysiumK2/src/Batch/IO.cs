@@ -96,7 +96,7 @@ namespace Elysium.K2.Batch
         /// Same retry rules as the void overload, returning the value of the first attempt that
         /// succeeds.
         /// </summary>
-        public static T Do<T>(IOType manipType, Func<T> copyAction)
+        public static T Do<T>(IOType manipType, Func<T> action)
         {
             int retryRemains = RETRY;
             LOG.Push("IO", manipType);
@@ -106,7 +106,7 @@ namespace Elysium.K2.Batch
                 {
                     try
                     {
-                        return copyAction.Invoke();
+                        return action.Invoke();
                     }
                     catch (AggregateException e)
                     {

@@ -117,7 +117,7 @@ namespace Elysium.K2.AutoRegister
         /// <returns>矛盾しない方な場合true</returns>
         public bool IsValid(Schedule[] all)
         {
-            return Validate(all).Count == 0 ? true : false;
+            return Validate(all).Count == 0;
         }
 
         /// <summary>
@@ -212,7 +212,6 @@ namespace Elysium.K2.AutoRegister
         public String GetCommandOption(String commandName)
         {
             var commands = CommandSettings.Where(c => c.Name == commandName);
-            var count = commands.Count();
             return commands.First().Options;
         }
 
@@ -362,8 +361,7 @@ namespace Elysium.K2.AutoRegister
         public ValidationResult ValidatePresenceOfWatchFilenamePatterns()
         {
             String[] patterns = this.WatchSettings.WatchFilePatterns;
-            Object[] arr = patterns;
-            if (CollectionUtil.IsBlank(arr) || patterns.All(p => string.IsNullOrWhiteSpace(p)))
+            if (CollectionUtil.IsBlank(patterns) || patterns.All(p => string.IsNullOrWhiteSpace(p)))
             {
                 return new ValidationResult(CommonResource.FilenamePatternRequired, "inputFilenamePatterns");
             }

@@ -129,24 +129,23 @@ namespace Elysium.K2.AutoRegister
         /// </summary>
         public DateTime WhenToTriggerNext(DateTime? lastExecutedAt = null)
         {
-            var schedule = this;
-            ScheduleType type = K2.AutoRegister.ScheduleType.Get(schedule.ScheduleType);
+            ScheduleType type = K2.AutoRegister.ScheduleType.Get(ScheduleType);
 
             if (type == AutoRegister.ScheduleType.Interval)
             {
-                return (lastExecutedAt.HasValue ? lastExecutedAt.Value : DateTime.Now).AddMinutes(schedule.Interval);
+                return (lastExecutedAt.HasValue ? lastExecutedAt.Value : DateTime.Now).AddMinutes(Interval);
             }
             else if (type == AutoRegister.ScheduleType.Everyday)
             {
-                return DateUtil.Nearest(schedule.Time);
+                return DateUtil.Nearest(Time);
             }
             else if (type == AutoRegister.ScheduleType.DayOfWeek)
             {
-                return DateUtil.NearestDayOfWeek(schedule.Time, schedule.DayOfWeek);
+                return DateUtil.NearestDayOfWeek(Time, DayOfWeek);
             }
             else if (type == AutoRegister.ScheduleType.EveryMonth)
             {
-                return DateUtil.Nearest(schedule.Date, schedule.Time);
+                return DateUtil.Nearest(Date, Time);
             }
 
             throw new InvalidOperationException();

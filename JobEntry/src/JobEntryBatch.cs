@@ -37,7 +37,7 @@ namespace Elysium.K2.Batch
             new BatchOptionDefinition("-I"),
         };
 
-        private static readonly Regex JOB_STATE_RESULT_PLACEHOLDER_REGEX = new Regex(@"^Jobs\[(?<n>\d+)\]\[(?<attr>.+?)\]$");
+        private static readonly Regex JOB_ENTRY_RESULT_PLACEHOLDER_REGEX = new Regex(@"^Jobs\[(?<n>\d+)\]\[(?<attr>.+?)\]$");
 
         /// <summary>
         /// Remote values take the form "&lt;digits&gt;:&lt;path&gt;", for example "3:out/dir"
@@ -125,8 +125,7 @@ namespace Elysium.K2.Batch
                 using (client = new TransClient(JobIni.ServerUrl, JobIni.Timeout))
                 {
                     job_entry_request request = CreateRequest();
-                    JobEntryResponse response = Client.JobEntry(request);
-                    Result = response;
+                    Result = Client.JobEntry(request);
                 }
             }
         }
@@ -172,7 +171,7 @@ namespace Elysium.K2.Batch
 
             // Expected form is "Jobs[n][attr]". For example, "Jobs[0][id]" gives the first job's
             // id. An n too large for int makes int.Parse throw.
-            Match match = JOB_STATE_RESULT_PLACEHOLDER_REGEX.Match(keyName);
+            Match match = JOB_ENTRY_RESULT_PLACEHOLDER_REGEX.Match(keyName);
             if (!match.Success)
             {
                 return null;
@@ -421,8 +420,7 @@ namespace Elysium.K2.Batch
         [SuppressMessage("Style", "IDE1006:命名スタイル", Justification = "K2サーバのinterfaceに準拠しているため、命名に一貫性がない")]
         private void SetFileSetRegisterResult(job_entry_request req, bool topAware)
         {
-            TransClient client = Client;
-            MimeTypeInfoResponse mimeTypeInfo = client.MimeTypeInfo(new MimeTypeInfoRequest
+            MimeTypeInfoResponse mimeTypeInfo = Client.MimeTypeInfo(new MimeTypeInfoRequest
             {
                 scenario_id = req.scenario_idSpecified ? (int?)req.scenario_id : null,
                 job_id = req.src_job_idSpecified ? (int?)req.src_job_id : null,
@@ -470,7 +468,6 @@ namespace Elysium.K2.Batch
 
                 // The "top:" prefix is only stripped here and never sets top_assy in the -f path.
                 // The first path of each slot is treated as the top instead.
-                string top = match.Groups["top"].Value;
                 string path = match.Groups["path"].Value;
 
                 accumulator.Add(ciName, key, path);
@@ -502,8 +499,7 @@ namespace Elysium.K2.Batch
                         {
                             foreach (var addition in CollectSameMimeTypeFiles(path, mimeTypeInfo.extensions_list[i]))
                             {
-                                bool topAware_addition = true;
-                                builder.AddFile(FileUploader.Instance.GetUploadedRelPath(addition, topAware_addition), false);
+                                builder.AddFile(FileUploader.Instance.GetUploadedRelPath(addition, usePreviousDirectory: true), false);
                             }
                         }
                     }
@@ -598,9 +594,7 @@ namespace Elysium.K2.Batch
         [SuppressMessage("Style", "IDE1006:命名スタイル", Justification = "K2サーバのinterfaceに準拠しているため、命名に一貫性がない")]
         private void ReplaceWithUploadedFileInformations(job_entry_request req)
         {
-            TransClient client = Client;
-
-            MimeTypeInfoResponse mimeTypeInfo = client.MimeTypeInfo(new MimeTypeInfoRequest
+            MimeTypeInfoResponse mimeTypeInfo = Client.MimeTypeInfo(new MimeTypeInfoRequest
             {
                 scenario_id = req.scenario_idSpecified ? (int?)req.scenario_id : null,
                 job_id = req.src_job_idSpecified ? (int?)req.src_job_id : null,
@@ -920,7 +914,7 @@ namespace Elysium.K2.Batch
                         inputFile.top_assySpecified = true;
                     }
 
-                    var baseName = System.IO.Path.GetFileName(path);
+                    var baseName = Path.GetFileName(path);
 
                     // The check applies to the final path segment only. Folder names are covered
                     // only by the path regex above.

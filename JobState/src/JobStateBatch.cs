@@ -41,11 +41,6 @@ namespace Elysium.K2.Batch
 
         public override void Execute()
         {
-            BatchEnv Env = BatchEnv.Instance;
-
-            // Init time zone
-            TimeZoneInfo info = Env.BatchTimeZoneInfo;
-
             using (TransClient client = new TransClient(JobIni.ServerUrl, JobIni.Timeout))
             {
                 client.Login(this.Option["-U"], this.Option["-W"]);

@@ -10,7 +10,7 @@ namespace Elysium.K2.Util
         private static readonly Logger LOG = Logger.CreateLogger(typeof(CommandRunner));
 
         /// <summary>
-        /// Runs the arguments through the command interpreter, blocks until exit and disposes the
+        /// Starts the program args[0] with the other arguments, blocks until exit and disposes the
         /// process before returning.
         /// </summary>
         public static CommandResult RunCommand(string[] args)
@@ -19,8 +19,7 @@ namespace Elysium.K2.Util
 
             using (AsyncProcess cmd = PrepareProcess(args)) {
                 cmd.Start();
-                CommandResult result = cmd.WaitForExit();
-                return result;
+                return cmd.WaitForExit();
             }
         }
 

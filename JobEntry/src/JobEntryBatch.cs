@@ -242,17 +242,17 @@ namespace Elysium.K2.Batch
 
             // The request is round-tripped through XML so that the strict schema checks the merged
             // result. The deserialized copy is what gets sent.
-            XmlFile xmlforValidation = XmlFile.Serialize(req);
+            XmlFile xmlForValidation = XmlFile.Serialize(req);
             try
             {
-                xmlforValidation.ValidateByNamespace(true, "Elysium.K2");
+                xmlForValidation.ValidateByNamespace(true, "Elysium.K2");
             }
             catch (XmlException)
             {
                 throw new BatchException { resultCode = ResultCode.INCOMPLETE_REQUEST };
             }
 
-            return xmlforValidation.Deserialize<job_entry_request>();
+            return xmlForValidation.Deserialize<job_entry_request>();
         }
 
         [SuppressMessage("Style", "IDE1006:命名スタイル", Justification = "K2サーバのinterfaceに準拠しているため、命名に一貫性がない")]
@@ -525,7 +525,7 @@ namespace Elysium.K2.Batch
                 fileSetRegisterList.Add(res);
             }
 
-            var builder2 = new JobEntryRequestInputFileSetsBuilder();
+            var jobFileSetsBuilder = new JobEntryRequestInputFileSetsBuilder();
 
             // JobSize is the smallest path count over all slots. With 3 paths for one slot and 2
             // for another, only 2 jobs are built and the third path is registered but never used
@@ -540,7 +540,7 @@ namespace Elysium.K2.Batch
                 {
                     FileSetRegisterResponse.FileSet fileSet = fileSetRegisterList[i].file_sets.First(e => e.temporary_file_set_id == jobIndex);
 
-                    builder2.Add(
+                    jobFileSetsBuilder.Add(
                         mimeTypeInfo.component_instance_name_list[i],
                         mimeTypeInfo.input_key_list[i],
                         fileSet.id,
@@ -548,10 +548,10 @@ namespace Elysium.K2.Batch
                         );
                 }
 
-                builder2.Flush();
+                jobFileSetsBuilder.Flush();
             }
 
-            req.input_file_sets_list = builder2.Build();
+            req.input_file_sets_list = jobFileSetsBuilder.Build();
         }
 
         private List<string> CollectSameMimeTypeFiles(string topFilePath, string[] regexList)
@@ -1222,14 +1222,14 @@ namespace Elysium.K2.Batch
 
                 Component.parameters = list.ToArray();
 
-                var list2 = new List<job_entry_requestComponentSub_component>();
+                var subComponentList = new List<job_entry_requestComponentSub_component>();
 
                 foreach (ComponentInstanceWrapper sciw in sciDic.Values)
                 {
-                    list2.Add(sciw.MergeSubComponent());
+                    subComponentList.Add(sciw.MergeSubComponent());
                 }
 
-                Component.sub_components = list2.ToArray();
+                Component.sub_components = subComponentList.ToArray();
 
                 return Component;
             }

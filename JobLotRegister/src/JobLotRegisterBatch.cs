@@ -158,12 +158,12 @@ namespace Elysium.K2.Batch
                     throw new BatchException(new FileNotFoundException("", xmlPath)) { resultCode = ResultCode.FILE_ERROR };
 
                 // 入力バリデーション
-                XmlFile tmpXml = new XmlFile(xmlPath);
+                XmlFile requestXml = new XmlFile(xmlPath);
                 try
                 {
                     // Lenient pass only: missing required nodes are tolerated here because options
                     // may fill them in later.
-                    tmpXml.ValidateByNamespace(false, "Elysium.K2");
+                    requestXml.ValidateByNamespace(false, "Elysium.K2");
                 }
                 catch (XmlException e)
                 {
@@ -171,7 +171,7 @@ namespace Elysium.K2.Batch
                 }
 
                 // オブジェクト化
-                req = tmpXml.Deserialize<job_lot_register_request>();
+                req = requestXml.Deserialize<job_lot_register_request>();
             }
             // 依頼XMLが無い場合
             else
@@ -185,12 +185,12 @@ namespace Elysium.K2.Batch
             FillRequestWithOption(req);
 
             // シリアライズ (スキーマ厳密チェックのため)
-            XmlFile tmpXml2 = XmlFile.Serialize(req);
+            XmlFile xmlForValidation = XmlFile.Serialize(req);
             // A failure here means the merged request is still missing required data, reported as
             // INCOMPLETE_REQUEST rather than INVALID_XML.
             try
             {
-                tmpXml2.ValidateByNamespace(true, "Elysium.K2");
+                xmlForValidation.ValidateByNamespace(true, "Elysium.K2");
             }
             catch (XmlException)
             {
@@ -198,7 +198,7 @@ namespace Elysium.K2.Batch
             }
 
             // デシリアライズ (最後に結果チェック込みの形式にするため)
-            return tmpXml2.Deserialize<job_lot_register_request>();
+            return xmlForValidation.Deserialize<job_lot_register_request>();
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace Elysium.K2.AutoRegister
         {
             LOG.SetEventContext("RegisterId", status.RegisterId);
             LOG.SetEventContext("JobId", jobId);
-            using ((IDisposable)LOG.CreateJobLogTarget(status.RegisterId, jobId))
+            using (LOG.CreateJobLogTarget(status.RegisterId, jobId))
             {
                 LOG.Log("register {0}: watching job {1}", status.RegisterId, jobId);
                 while (status.HasNotJobStatedYet(jobId) || new JobStateTaskResult { ResultCode = status.FindJobById(jobId).JobStateResultCode }.ShouldRetry)
